@@ -1,0 +1,75 @@
+namespace Peldera.SourceResolver
+{
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using Peldera.Infra;
+    using Constants = Peldera.SourceResolver.Constants;
+
+    /// <summary>
+    /// Maps each NuGet manifest to the configuration file it should be resolved with.
+    /// </summary>
+    public sealed class NugetResolveOptionsAnalyzer : IResolveOptionsAnalyzer
+    {
+        private readonly IConfigurationFileProvider _configurationFileProvider;
+
+        public NugetResolveOptionsAnalyzer(IConfigurationFileProvider configurationFileProvider)
+        {
+            this._configurationFileProvider = configurationFileProvider;
+        }
+
+        public DependencyResolutionConfiguration GenerateResolveOptions(
+            IReadOnlyCollection<string> relativeFilePaths,
+            string baseDirectory,
+            ScanArguments clientScanArguments)
+        {
+            var resolveOptions = new DependencyResolutionConfiguration();
+            var configurationFile = this._configurationFileProvider.GetConfigurationFilePath(
+                baseDirectory,
+                Constants.Nuget.ConfigurationFileName);
+
+            // A nuget.config inside the scanned tree applies to every manifest whose path starts
+            // with the config file's directory, so subdirectories are included. Add throws if a
+            // manifest is claimed by two config files.
+            foreach (var filePath in relativeFilePaths.Where(e => Path.GetFileName(e).Equals(Constants.Nuget.ConfigurationFileName)))
+            {
+                var nugetFileDirectory = Path.GetDirectoryName(filePath);
+                // This is a plain string-prefix test. A config in "src" also claims manifests
+                // under "src2", and a config at the root, with an empty directory, claims every
+                // manifest.
+                var manifestsInSameDirectory = GetManifests(relativeFilePaths).Where(e => e.StartsWith(nugetFileDirectory));
+
+                var nugetFullPath = Path.Combine(baseDirectory, filePath);
+
+                foreach (var manifestFile in manifestsInSameDirectory)
+                {
+                    resolveOptions.FileResolveConfigurations.Add(manifestFile, new ResolvingConfiguration { ResolveOptions = new NugetResolveOptions(Maybe<string>.Set(nugetFullPath)) });
+                }
+            }
+
+            // The provider-level configuration is only a fallback: it never replaces an entry made
+            // by a config found in the tree.
+            if (configurationFile != null)
+            {
+                foreach (var filePath in GetManifests(relativeFilePaths))
+                {
+                    if (!resolveOptions.FileResolveConfigurations.TryGetValue(filePath, out var _))
+                    {
+                        resolveOptions.FileResolveConfigurations.Add(filePath, new ResolvingConfiguration { ResolveOptions = new NugetResolveOptions(Maybe<string>.Set(configurationFile)) });
+                    }
+                }
+            }
+
+            return resolveOptions;
+        }
+
+        /// <summary>
+        /// Manifests are picked by the NuGet manifest pattern, not by the file name of the
+        /// configuration file.
+        /// </summary>
+        private static IEnumerable<string> GetManifests(IReadOnlyCollection<string> relativeFilePaths)
+        {
+            return relativeFilePaths.Where(e => Constants.Nuget.ManifestFilePattern.IsMatchingAnyPattern(e));
+        }
+    }
+}
