@@ -12,7 +12,6 @@ namespace Peldera.SourceResolver
     using Peldera.SourceResolver.Model.Internal;
     using Peldera.SourceResolver.Pipeline.Common.Diagnostics;
 
-    using Constants = Peldera.SourceResolver.Constants;
     using ILogger = Peldera.Logging.Abstractions.Interfaces.IExtendedLogger;
 
     /// <summary>

@@ -4,7 +4,6 @@ namespace Peldera.SourceResolver
     using System.IO;
     using System.Linq;
     using Peldera.Infra;
-    using Constants = Peldera.SourceResolver.Constants;
 
     /// <summary>
     /// Maps each NuGet manifest to the configuration file it should be resolved with.

@@ -5,7 +5,6 @@ namespace Peldera.SourceResolver
     using System.Linq;
     using System.Text.RegularExpressions;
     using Peldera.Infra;
-    using Constants = Peldera.SourceResolver.Constants;
 
     /// <summary>
     /// Builds the dependency tree from yarn.lock and uses package.json to mark which packages are

@@ -1,0 +1,32 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Peldera.Infra
+{
+    /// <summary>
+    /// Null-tolerant helpers for strings and sequences.
+    /// </summary>
+    public static class EnumerableExtensions
+    {
+        public static bool IsNullOrWhitespace(this string value) => string.IsNullOrWhiteSpace(value);
+
+        public static bool EqualsIgnoreCase(this string value, string other) => string.Equals(value, other, StringComparison.OrdinalIgnoreCase);
+
+        public static IEnumerable<T> EmptyIfNull<T>(this IEnumerable<T> source) => source ?? Enumerable.Empty<T>();
+
+        public static bool None<T>(this IEnumerable<T> source) => source == null || !source.Any();
+
+        public static bool IsNullOrEmpty<T>(this IEnumerable<T> source) => source.None();
+
+        public static Maybe<T> FirstOrNone<T>(this IEnumerable<T> source)
+        {
+            foreach (var item in source.EmptyIfNull())
+            {
+                return Maybe<T>.Set(item);
+            }
+
+            return Maybe<T>.None;
+        }
+    }
+}
