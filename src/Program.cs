@@ -35,7 +35,7 @@ namespace Peldera.SourceResolver
                 return 2;
             }
 
-            var scanArguments = args.Length > 1
+            var scanArguments = args.Length > 1 && File.Exists(args[1])
                 ? JsonConvert.DeserializeObject<ScanArguments>(File.ReadAllText(args[1]))
                 : new ScanArguments();
             var results = Resolve(args[0], scanArguments);
