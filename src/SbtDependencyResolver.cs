@@ -77,11 +77,9 @@ namespace Peldera.SourceResolver
                         }
                     }
 
-                    // On success PackageManagerFile is the full path, while the failure results
-                    // carry the relative path.
                     return new DependencyResolutionResult(MergeDependencies(dependencies))
                                {
-                                   PackageManagerFile = fullFilePath,
+                                   PackageManagerFile = relativeFilePath,
                                    DependencyResolverStatus = keepStatus
                                };
                 }

@@ -83,8 +83,7 @@ namespace Peldera.SourceResolver.Tests
 
         private static DependencyResolutionResult Resolve(TempProject project)
         {
-            // sbt's result names the manifest by its full path.
-            return TempProject.Single(Program.Resolve(project.Path, new ScanArguments()), Path.Combine(project.Path, "build.sbt"));
+            return TempProject.Single(Program.Resolve(project.Path, new ScanArguments()), "build.sbt");
         }
 
         private static IvyReport ReadReport()
