@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Xml.Serialization;
 
 namespace Peldera.SourceResolver
@@ -10,6 +9,6 @@ namespace Peldera.SourceResolver
     public sealed class NugetLegacyPackages
     {
         [XmlElement("package")]
-        public List<NugetLegacyPackage> Packages { get; set; }
+        public NugetLegacyPackage[] Packages { get; set; }
     }
 }
