@@ -1,10 +1,10 @@
 namespace Peldera.SourceResolver.Pip
 {
     /// <summary>
-    /// SKELETON: to be written.
+    /// Runs pip through Python 2.
     /// </summary>
     public sealed class Pip2CommandsProvider : IPipCommandsProvider
     {
-        public string PythonExecutable => throw new System.NotImplementedException();
+        public string PythonExecutable => "python2";
     }
 }

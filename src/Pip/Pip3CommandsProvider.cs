@@ -1,10 +1,10 @@
 namespace Peldera.SourceResolver.Pip
 {
     /// <summary>
-    /// SKELETON: to be written.
+    /// Runs pip through Python 3.
     /// </summary>
     public sealed class Pip3CommandsProvider : IPipCommandsProvider
     {
-        public string PythonExecutable => throw new System.NotImplementedException();
+        public string PythonExecutable => "python3";
     }
 }

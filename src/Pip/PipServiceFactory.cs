@@ -3,11 +3,23 @@ using Peldera.CommandLineExecution.Abstractions;
 namespace Peldera.SourceResolver.Pip
 {
     /// <summary>
-    /// SKELETON: to be written.
+    /// Creates a pip service, with its own temporary environment, for one Python version.
     /// </summary>
     public sealed class PipServiceFactory : IPipServiceFactory
     {
-        public PipServiceFactory(IPipCommandsProvider commandsProvider, ICommandLineService commandLineService, PipExtraArgumentsProvider extraArgumentsProvider, bool usePartialResults) { }
-        public IPipService Create() => throw new System.NotImplementedException();
+        private readonly IPipCommandsProvider _commandsProvider;
+        private readonly ICommandLineService _commandLineService;
+        private readonly PipExtraArgumentsProvider _extraArgumentsProvider;
+        private readonly bool _usePartialResults;
+
+        public PipServiceFactory(IPipCommandsProvider commandsProvider, ICommandLineService commandLineService, PipExtraArgumentsProvider extraArgumentsProvider, bool usePartialResults)
+        {
+            _commandsProvider = commandsProvider;
+            _commandLineService = commandLineService;
+            _extraArgumentsProvider = extraArgumentsProvider;
+            _usePartialResults = usePartialResults;
+        }
+
+        public IPipService Create() => new PipService(_commandsProvider, _commandLineService, _extraArgumentsProvider, _usePartialResults);
     }
 }
