@@ -1,15 +1,28 @@
 using System.Collections.Generic;
+using System.Linq;
 using Peldera.CommandLineExecution.Abstractions;
 
 namespace Peldera.SourceResolver
 {
     /// <summary>
-    /// SKELETON: to be written.
+    /// Installs a bower project and reads the tree that `bower list` prints offline.
     /// </summary>
     public sealed class BowerService : IBowerService
     {
-        public BowerService(ICommandLineService commandLineService) { }
-        public bool IsInstalled() => throw new System.NotImplementedException();
-        public IEnumerable<BowerTextTreeRow> ResolveDependencyTree(string directory) => throw new System.NotImplementedException();
+        private readonly ICommandLineService _commandLineService;
+
+        public BowerService(ICommandLineService commandLineService)
+        {
+            _commandLineService = commandLineService;
+        }
+
+        public bool IsInstalled() => _commandLineService.Succeeds("bower", "--version");
+
+        public IEnumerable<BowerTextTreeRow> ResolveDependencyTree(string directory)
+        {
+            _commandLineService.RunOrThrow(DependencyResolverStatus.Failure, "bower", new[] { "install", "--allow-root", "--config.interactive=false" }, directory);
+            return _commandLineService.RunOrThrow(DependencyResolverStatus.Failure, "bower", new[] { "list", "--offline", "--allow-root", "--no-color" }, directory)
+                .StandardOutput.Split('\n').Select(BowerTextTreeRow.Parse).Where(row => row != null).ToList();
+        }
     }
 }

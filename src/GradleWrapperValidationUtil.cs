@@ -1,10 +1,12 @@
+using System.IO;
+
 namespace Peldera.SourceResolver
 {
     /// <summary>
-    /// SKELETON: to be written.
+    /// Tells whether a Gradle project brings its own wrapper script.
     /// </summary>
     public static class GradleWrapperValidationUtil
     {
-        public static bool IsWrapperInstalled(string directory) => throw new System.NotImplementedException();
+        public static bool IsWrapperInstalled(string directory) => File.Exists(Path.Combine(directory, "gradlew"));
     }
 }
