@@ -3,12 +3,23 @@ using Peldera.CommandLineExecution.Abstractions;
 namespace Peldera.SourceResolver.Yarn
 {
     /// <summary>
-    /// SKELETON: to be written.
+    /// Runs yarn 1; `yarn install` writes the yarn.lock that the yarn resolver reads.
     /// </summary>
     public sealed class YarnService : IYarnService
     {
-        public YarnService(ICommandLineService commandLineService) { }
-        public bool IsInstalled() => throw new System.NotImplementedException();
-        public void RunBuildCommand(string directory, bool ignoreScripts) => throw new System.NotImplementedException();
+        private readonly ICommandLineService _commandLineService;
+
+        public YarnService(ICommandLineService commandLineService)
+        {
+            _commandLineService = commandLineService;
+        }
+
+        public bool IsInstalled() => _commandLineService.Succeeds("yarn", "--version");
+
+        public void RunBuildCommand(string directory, bool ignoreScripts)
+        {
+            var arguments = ignoreScripts ? new[] { "install", "--non-interactive", "--ignore-scripts" } : new[] { "install", "--non-interactive" };
+            _commandLineService.RunOrThrow(DependencyResolverStatus.Error, "yarn", arguments, directory);
+        }
     }
 }
