@@ -25,7 +25,7 @@ namespace Peldera.SourceResolver.Tests
         public void RequirementNoRepositoryHasFailsTheManifest()
         {
             using var project = new TempProject().Write("composer.json",
-                "{\"require\": {\"acme/missing\": \"^1.0\"}, \"repositories\": [{\"packagist.org\": false}]}");
+                "{\"require\": {\"acme/missing\": \"^1.0\"}, \"repositories\": [{\"packagist\": false}]}");
 
             var result = TempProject.Single(Program.Resolve(project.Path, new ScanArguments()), "composer.json");
 
