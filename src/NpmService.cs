@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using Newtonsoft.Json;
 using Peldera.CommandLineExecution.Abstractions;
 using Peldera.SourceResolver.Exceptions;
@@ -32,11 +33,17 @@ namespace Peldera.SourceResolver
 
         /// <summary>
         /// npm ls exits 1 when the tree has problems (missing, invalid) but still prints it, so the
-        /// exit code is not checked; only output without a tree root (e.g. ENOLOCK) is a failure.
+        /// exit code is not checked; only output without a tree root is a failure.
+        /// The tree is read from the lock where there is one, else from the installed node_modules.
         /// </summary>
         public PackageLockFile GenerateDependencyTree(string directory, bool ignoreDevDependencies)
         {
-            var arguments = new List<string> { "ls", "--all", "--json", "--long", "--package-lock-only" };
+            var arguments = new List<string> { "ls", "--all", "--json", "--long" };
+            if (File.Exists(Path.Combine(directory, "package-lock.json")) || File.Exists(Path.Combine(directory, "npm-shrinkwrap.json")))
+            {
+                arguments.Add("--package-lock-only");
+            }
+
             if (ignoreDevDependencies)
             {
                 arguments.Add("--omit=dev");

@@ -33,6 +33,22 @@ namespace Peldera.SourceResolver.Tests
         }
 
         [Fact]
+        public void NpmReadsTheInstalledTreeWhenItsSettingsWriteNoLock()
+        {
+            using var project = new TempProject()
+                .Write(".npmrc", "package-lock=false\n")
+                .Write("package.json", "{\"name\":\"app\",\"version\":\"1.0.0\",\"dependencies\":{\"is-odd\":\"3.0.1\"}}");
+
+            var result = TempProject.Single(Program.Resolve(project.Path, new ScanArguments()), "package.json");
+
+            Assert.True(Directory.Exists(Path.Combine(project.Path, "node_modules")));
+            Assert.False(File.Exists(Path.Combine(project.Path, "package-lock.json")));
+            Assert.Equal(DependencyResolverStatus.Success, result.DependencyResolverStatus);
+            Assert.True(Find(result, "is-odd", "3.0.1").IsDirect);
+            Assert.Equal(new[] { new ResolvedDependencyId("is-number", "6.0.0") }, Find(result, "is-odd", "3.0.1").Children);
+        }
+
+        [Fact]
         public void HoistedLernaRootIsBootstrappedAndNestedPackagesAreIgnored()
         {
             using var project = new TempProject()
