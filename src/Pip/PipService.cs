@@ -54,8 +54,9 @@ namespace Peldera.SourceResolver.Pip
                 scope.AddDiagnosticNumericValue("pipSkippedRequirementsCount", skipped.Count);
             }
 
-            // pipdeptree lists every installed package when given no name.
-            var names = string.Join(",", RequirementsParser.GetPackageNames(requirementsPath));
+            // pipdeptree lists every installed package when given no name. It keys a package by the
+            // name its metadata folder has, dots kept (zope.interface) or not, so both forms are given.
+            var names = string.Join(",", RequirementsParser.GetPackageNames(requirementsPath, true).Concat(RequirementsParser.GetPackageNames(requirementsPath)).Distinct());
             var rows = names.Length == 0
                 ? new List<PipTextTreeRow>()
                 : _commandLineService.RunOrThrow(DependencyResolverStatus.Failure, "pipdeptree", new[] { "--python", python, "-p", names }, directory, PipdeptreeEnvironment)

@@ -14,9 +14,9 @@ namespace Peldera.SourceResolver.Pip
         // A name is followed by the end, extras, a version spec, a marker or a URL, never by ':' or '+' of a URL itself.
         private static readonly Regex Name = new Regex(@"^[A-Za-z0-9][A-Za-z0-9._-]*(?=\s*($|[\[<>=!~;@]))");
 
-        public static IEnumerable<string> GetPackageNames(string path)
+        public static IEnumerable<string> GetPackageNames(string path, bool keepDots = false)
         {
-            return GetRequirementLines(path).Select(line => Name.Match(line)).Where(m => m.Success).Select(m => NormalizeName(m.Value));
+            return GetRequirementLines(path).Select(line => Name.Match(line)).Where(m => m.Success).Select(m => NormalizeName(m.Value, keepDots));
         }
 
         /// <summary>
@@ -29,8 +29,9 @@ namespace Peldera.SourceResolver.Pip
         }
 
         /// <summary>
-        /// Lowercase, each run of '-', '_' and '.' as one '-', as pip compares names.
+        /// Lowercase, each run of '-', '_' and '.' as one '-', as pip compares names; with keepDots,
+        /// dots stay, as in the keys pipdeptree matches installed packages by.
         /// </summary>
-        internal static string NormalizeName(string name) => Regex.Replace(name, "[-_.]+", "-").ToLowerInvariant();
+        internal static string NormalizeName(string name, bool keepDots = false) => Regex.Replace(name, keepDots ? "[-_]+" : "[-_.]+", "-").ToLowerInvariant();
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using Peldera.SourceResolver.Pip;
 using Xunit;
@@ -24,6 +25,39 @@ namespace Peldera.SourceResolver.Tests
             Assert.Equal(new[] { "certifi", "charset-normalizer", "idna", "urllib3" }, dependencies["requests"].Children.Select(c => c.Name).OrderBy(n => n));
             Assert.Equal(new[] { "markupsafe" }, dependencies["jinja2"].Children.Select(c => c.Name));
             Assert.Equal(environments, Environments());
+        }
+
+        [Fact]
+        public void ARequirementWithADotInItsNameIsFoundInTheTree()
+        {
+            using var wheels = new TempProject();
+            using (var wheel = ZipFile.Open(Path.Combine(wheels.Path, "demo.dotted-1.0-py3-none-any.whl"), ZipArchiveMode.Create))
+            {
+                foreach (var (file, text) in new[] { ("METADATA", "Metadata-Version: 2.1\nName: demo.dotted\nVersion: 1.0\n"), ("WHEEL", "Wheel-Version: 1.0\nRoot-Is-Purelib: true\nTag: py3-none-any\n"), ("RECORD", "") })
+                {
+                    using var writer = new StreamWriter(wheel.CreateEntry("demo.dotted-1.0.dist-info/" + file).Open());
+                    writer.Write(text);
+                }
+            }
+
+            using var project = new TempProject().Write("requirements.txt", "demo.dotted\n");
+            var saved = new[] { "PIP_FIND_LINKS", "PIP_NO_INDEX" }.ToDictionary(name => name, Environment.GetEnvironmentVariable);
+            Environment.SetEnvironmentVariable("PIP_FIND_LINKS", wheels.Path);
+            Environment.SetEnvironmentVariable("PIP_NO_INDEX", "1");
+            try
+            {
+                var result = TempProject.Single(Program.Resolve(project.Path, new ScanArguments()), "requirements.txt");
+
+                Assert.Equal(DependencyResolverStatus.Success, result.DependencyResolverStatus);
+                Assert.True(result.Dependencies.Single(d => d.Id.Equals(new ResolvedDependencyId("demo-dotted", "1.0"))).IsDirect);
+            }
+            finally
+            {
+                foreach (var (name, value) in saved)
+                {
+                    Environment.SetEnvironmentVariable(name, value);
+                }
+            }
         }
 
         [Fact]
