@@ -56,7 +56,7 @@ namespace Peldera.SourceResolver.Pip
 
             // pipdeptree lists every installed package when given no name. It keys a package by the
             // name its metadata folder has, dots kept (zope.interface) or not, so both forms are given.
-            var names = string.Join(",", RequirementsParser.GetPackageNames(requirementsPath, true).Concat(RequirementsParser.GetPackageNames(requirementsPath)).Distinct());
+            var names = string.Join(",", RequirementsParser.GetPackageNames(requirementsPath, true).SelectMany(name => new[] { name, RequirementsParser.NormalizeName(name) }).Distinct());
             var rows = names.Length == 0
                 ? new List<PipTextTreeRow>()
                 : _commandLineService.RunOrThrow(DependencyResolverStatus.Failure, "pipdeptree", new[] { "--python", python, "-p", names }, directory, PipdeptreeEnvironment)
