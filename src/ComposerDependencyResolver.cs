@@ -126,12 +126,13 @@ namespace Peldera.SourceResolver
 
             // An entry that is already stored is kept when this occurrence has no children, so a
             // bare repeat cannot replace a copy that holds child links or the direct flag. An
-            // occurrence with children always overwrites it.
+            // occurrence with children overwrites it, keeping the stored direct flag.
             if (extractedDependencies.ContainsKey(resolvedDependency.Id) && dependency.Dependencies.None())
             {
                 return;
             }
 
+            resolvedDependency.IsDirect |= extractedDependencies.TryGetValue(resolvedDependency.Id, out ResolvedDependency storedDependency) && storedDependency.IsDirect;
             extractedDependencies[resolvedDependency.Id] = resolvedDependency;
         }
     }
