@@ -68,8 +68,8 @@ namespace Peldera.SourceResolver
 				{
 					var (subTreesTextRows, success) = _gradleService.ResolveDependencies(rootDirectory, ignoreFailedPackages, isUseGradleWrapper);
 					var subTreeTextRows = subTreesTextRows.ToList();
-					// The result is true if the root or any module reported success; one
-					// successful module is enough.
+					// The flag is true if the root or any module skipped packages that
+					// failed to resolve.
 					var resolvingSucceeded = success;
 
 					foreach (var module in modules)
@@ -85,7 +85,7 @@ namespace Peldera.SourceResolver
 							TextTreeDependencyResolver<GradleTextTreeRow>.ResolveTreeDependencies(subTreeTextRows));
 					}
 
-					// A true combined flag maps to the warnings status and false to plain success.
+					// Skipped packages map to the warnings status, none to plain success.
 					resolutionResult.DependencyResolverStatus = resolvingSucceeded
 						? DependencyResolverStatus.CommandExecutionSucceededWithWarnings
 						: DependencyResolverStatus.CommandExecutionSucceeded;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Peldera.Infra;
 
 namespace Peldera.SourceResolver
 {
@@ -15,8 +16,8 @@ namespace Peldera.SourceResolver
         private const string GradleBuildFile = "build.gradle";
         private const string GradleBuildKtsFile = "build.gradle.kts";
         private const string SettingsGradleFile = "settings.gradle";
-        private const string RegexModuleExtractor = @"(\'(.*)\')";
-        private const string RegexModuleAliasExtractor = @"findProject\('.*'\).name\s*=\s*'(.*)'";
+        private const string RegexModuleExtractor = @"(['""](.*)['""])";
+        private const string RegexModuleAliasExtractor = @"findProject\(['""].*['""]\).name\s*=\s*['""](.*)['""]";
 
         public DependencyResolutionConfiguration GenerateResolveOptions(IReadOnlyCollection<string> relativeFilePaths, string baseDirectory, ScanArguments clientScanArguments)
         {
@@ -35,7 +36,7 @@ namespace Peldera.SourceResolver
                 var mainBuildGradle = gradleBuildFiles.OrderBy(e => e.Length).First();
                 var ignoredFiles = gradleBuildFiles
                     .Where(e => e != mainBuildGradle)
-                    .Where(e => Path.GetDirectoryName(e).StartsWith(Path.GetDirectoryName(mainBuildGradle)))
+                    .Where(e => Path.GetDirectoryName(e).IsInDirectory(Path.GetDirectoryName(mainBuildGradle)))
                     .ToList();
 
                 resolveConfiguration.IgnoreFiles.AddRange(ignoredFiles);
@@ -91,25 +92,24 @@ namespace Peldera.SourceResolver
                     do
                     {
                         // Only the first quoted span on a line is used; it runs from the first
-                        // single quote to the last one, so "include ':a', ':b'" gives the names
+                        // quote to the last one, so "include ':a', ':b'" gives the names
                         // "a" and "b".
                         var lineMatch = Regex.Matches(settingsLines[i + lineDelta].Replace("\r", string.Empty), RegexModuleExtractor);
                         if (lineMatch.Any())
                         {
-                            var names = lineMatch[0].Value.Trim('\'')
+                            var names = lineMatch[0].Value.Trim('\'', '"')
                                 .TrimStart(':')
                                 .Trim(' ')
                                 .Split(',')
-                                .Select(e => e.Trim(" ':'".ToCharArray()))
+                                .Select(e => e.Trim(" ':\"".ToCharArray()))
                                 .ToList();
 
                             for (int j = 0; j < names.Count(); j++)
                             {
                                 // A name is replaced by its alias when some findProject line
-                                // contains it. This is a substring test, so "core" also matches a
-                                // line for "core-utils".
+                                // names that project.
                                 var settingForSingleModule =
-                                    findProjectLines.FirstOrDefault(line => line.Contains(names[j]));
+                                    findProjectLines.FirstOrDefault(line => Regex.IsMatch(line, $@"\(['""]:?{Regex.Escape(names[j])}['""]\)"));
                                 if (!string.IsNullOrEmpty(settingForSingleModule))
                                 {
                                     var nameExtractionMatch = Regex.Match(settingForSingleModule, RegexModuleAliasExtractor);

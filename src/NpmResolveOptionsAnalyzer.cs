@@ -82,7 +82,7 @@ namespace Peldera.SourceResolver
                     IEnumerable<string> walkAroundPackageJsons =
                         packageJsons
                             .Where(e => !e.EqualsIgnoreCase(packageJson))
-                            .Where(e => Path.GetDirectoryName(e).StartsWith(Path.GetDirectoryName(packageJson)))
+                            .Where(e => Path.GetDirectoryName(e).IsInDirectory(Path.GetDirectoryName(packageJson)))
                             .ToList();
 
                     resolveConfiguration.IgnoreFiles.AddRange(walkAroundPackageJsons);

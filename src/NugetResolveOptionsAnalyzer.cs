@@ -27,22 +27,20 @@ namespace Peldera.SourceResolver
                 baseDirectory,
                 Constants.Nuget.ConfigurationFileName);
 
-            // A nuget.config inside the scanned tree applies to every manifest whose path starts
-            // with the config file's directory, so subdirectories are included. Add throws if a
-            // manifest is claimed by two config files.
-            foreach (var filePath in relativeFilePaths.Where(e => Path.GetFileName(e).Equals(Constants.Nuget.ConfigurationFileName)))
+            // A nuget.config inside the scanned tree applies to every manifest in the config file's
+            // directory or under it. Deeper configs come first, so a manifest claimed by two
+            // config files keeps the nearest one.
+            foreach (var filePath in relativeFilePaths.Where(e => Path.GetFileName(e).Equals(Constants.Nuget.ConfigurationFileName)).OrderByDescending(e => e.Length))
             {
                 var nugetFileDirectory = Path.GetDirectoryName(filePath);
-                // This is a plain string-prefix test. A config in "src" also claims manifests
-                // under "src2", and a config at the root, with an empty directory, claims every
-                // manifest.
-                var manifestsInSameDirectory = GetManifests(relativeFilePaths).Where(e => e.StartsWith(nugetFileDirectory));
+                // A config at the root, with an empty directory, claims every manifest.
+                var manifestsInSameDirectory = GetManifests(relativeFilePaths).Where(e => e.IsInDirectory(nugetFileDirectory));
 
                 var nugetFullPath = Path.Combine(baseDirectory, filePath);
 
                 foreach (var manifestFile in manifestsInSameDirectory)
                 {
-                    resolveOptions.FileResolveConfigurations.Add(manifestFile, new ResolvingConfiguration { ResolveOptions = new NugetResolveOptions(Maybe<string>.Set(nugetFullPath)) });
+                    resolveOptions.FileResolveConfigurations.TryAdd(manifestFile, new ResolvingConfiguration { ResolveOptions = new NugetResolveOptions(Maybe<string>.Set(nugetFullPath)) });
                 }
             }
 

@@ -13,6 +13,12 @@ namespace Peldera.Infra
 
         public static bool EqualsIgnoreCase(this string value, string other) => string.Equals(value, other, StringComparison.OrdinalIgnoreCase);
 
+        /// <summary>
+        /// Whether a relative path is the directory or lies under it; an empty directory holds every path.
+        /// </summary>
+        public static bool IsInDirectory(this string path, string directory) =>
+            directory.Length == 0 || path == directory || path.StartsWith(directory + System.IO.Path.DirectorySeparatorChar);
+
         public static IEnumerable<T> EmptyIfNull<T>(this IEnumerable<T> source) => source ?? Enumerable.Empty<T>();
 
         public static bool None<T>(this IEnumerable<T> source) => source == null || !source.Any();

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -22,6 +23,16 @@ namespace Peldera.SourceResolver.Tests
             Assert.Equal(new ResolvedDependencyId("g:gamma", "2.0"), dependencies["g:beta"].Children.Single());
             // Direct only through the module lib, since the root lists it under `project :lib`.
             Assert.True(dependencies["g:gamma"].IsDirect);
+        }
+
+        [Fact]
+        public void OnlyBuildFilesInsideTheRootFolderAreIgnored()
+        {
+            var configuration = new GradleResolveOptionsAnalyzer()
+                .GenerateResolveOptions(new[] { "app/build.gradle", "app/lib/build.gradle", "app2/build.gradle" }, Path.GetTempPath(), new ScanArguments());
+
+            Assert.Equal(new[] { "app/lib/build.gradle" }, configuration.IgnoreFiles);
+            Assert.Equal(new[] { "app/build.gradle", "app2/build.gradle" }, configuration.FileResolveConfigurations.Keys.OrderBy(k => k));
         }
 
         [Fact]

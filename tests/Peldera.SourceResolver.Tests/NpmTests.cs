@@ -52,18 +52,20 @@ namespace Peldera.SourceResolver.Tests
         public void HoistedLernaRootIsBootstrappedAndNestedPackagesAreIgnored()
         {
             using var project = new TempProject()
-                .Write("lerna.json", "{\"packages\":[\"packages/*\"],\"version\":\"1.0.0\"}")
-                .Write("package.json", "{\"name\":\"root\",\"private\":true}")
-                .Write("packages/a/package.json", "{\"name\":\"a\",\"version\":\"1.0.0\"}")
-                .Write("packages/b/package.json", "{\"name\":\"b\",\"version\":\"1.0.0\",\"dependencies\":{\"a\":\"1.0.0\",\"is-number\":\"7.0.0\"}}");
+                .Write("web/lerna.json", "{\"packages\":[\"packages/*\"],\"version\":\"1.0.0\"}")
+                .Write("web/package.json", "{\"name\":\"root\",\"private\":true}")
+                .Write("web/packages/a/package.json", "{\"name\":\"a\",\"version\":\"1.0.0\"}")
+                .Write("web/packages/b/package.json", "{\"name\":\"b\",\"version\":\"1.0.0\",\"dependencies\":{\"a\":\"1.0.0\",\"is-number\":\"7.0.0\"}}")
+                .Write("web2/package.json", "{\"name\":\"web2\",\"version\":\"1.0.0\"}");
 
             var results = Program.Resolve(project.Path, new ScanArguments { ShouldUseHoistFlagWhenUseLerna = true });
 
-            var root = TempProject.Single(results, "package.json");
+            var root = TempProject.Single(results, "web/package.json");
             Assert.Equal(DependencyResolverStatus.Success, root.DependencyResolverStatus);
             Assert.Contains(root.Dependencies, d => d.Id.Equals(new ResolvedDependencyId("is-number", "7.0.0")));
-            Assert.Equal(DependencyResolverStatus.IgnoredConfiguration, TempProject.Single(results, "packages/a/package.json").DependencyResolverStatus);
-            Assert.Equal(DependencyResolverStatus.IgnoredConfiguration, TempProject.Single(results, "packages/b/package.json").DependencyResolverStatus);
+            Assert.Equal(DependencyResolverStatus.IgnoredConfiguration, TempProject.Single(results, "web/packages/a/package.json").DependencyResolverStatus);
+            Assert.Equal(DependencyResolverStatus.IgnoredConfiguration, TempProject.Single(results, "web/packages/b/package.json").DependencyResolverStatus);
+            Assert.Equal(DependencyResolverStatus.Success, TempProject.Single(results, "web2/package.json").DependencyResolverStatus);
         }
 
         [Fact]

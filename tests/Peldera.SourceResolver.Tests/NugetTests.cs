@@ -44,13 +44,16 @@ namespace Peldera.SourceResolver.Tests
                 .Write(".cxsca.configurations/nuget.config", Config("../scan-packages"))
                 .Write("a/A.csproj", Csproj(Package("Newtonsoft.Json", "13.0.3")))
                 .Write("sub/nuget.config", Config("tree-packages"))
-                .Write("sub/b/B.csproj", Csproj(Package("Newtonsoft.Json", "13.0.3")));
+                .Write("sub/b/nuget.config", Config("near-packages"))
+                .Write("sub/b/B.csproj", Csproj(Package("Newtonsoft.Json", "13.0.3")))
+                .Write("sub2/C.csproj", Csproj(Package("xunit.abstractions", "2.0.3")));
 
             var results = Program.Resolve(project.Path, new ScanArguments());
 
             Assert.All(results, r => Assert.Equal(DependencyResolverStatus.Success, r.DependencyResolverStatus));
             Assert.True(Directory.Exists(Path.Combine(project.Path, "scan-packages/newtonsoft.json/13.0.3")));
-            Assert.True(Directory.Exists(Path.Combine(project.Path, "sub/tree-packages/newtonsoft.json/13.0.3")));
+            Assert.True(Directory.Exists(Path.Combine(project.Path, "scan-packages/xunit.abstractions/2.0.3")));
+            Assert.True(Directory.Exists(Path.Combine(project.Path, "sub/b/near-packages/newtonsoft.json/13.0.3")));
         }
 
         [Fact]
