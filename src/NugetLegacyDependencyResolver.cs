@@ -68,7 +68,7 @@ namespace Peldera.SourceResolver
 
         private static IEnumerable<ResolvedDependency> GetDirectDependenciesFromFile(IScanMetadataCollectionScope internalScope, string fullFilePath)
         {
-            using (var stream = new FileStream(fullFilePath, FileMode.Open))
+            using (var stream = new FileStream(fullFilePath, FileMode.Open, FileAccess.Read))
             {
                 // The deserializer throws on malformed XML; the catch in ResolveDependencies turns
                 // that into an Error status.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Peldera.SourceResolver.Pipeline.Common;
@@ -35,8 +36,19 @@ namespace Peldera.SourceResolver.Tests
                 "  <package id=\"Newtonsoft.Json\" version=\"13.0.1\" targetFramework=\"net48\" />\n" +
                 "  <package id=\"StyleCop.Analyzers\" version=\"1.1.118\" targetFramework=\"net48\" developmentDependency=\"true\" />\n" +
                 "</packages>\n");
+            var config = Path.Combine(project.Path, "packages.config");
+            // Made immutable, so that opening it for writing fails even for root.
+            Process.Start("chattr", $"+i {config}").WaitForExit();
 
-            var result = TempProject.Single(Program.Resolve(project.Path, new ScanArguments()), "packages.config");
+            DependencyResolutionResult result;
+            try
+            {
+                result = TempProject.Single(Program.Resolve(project.Path, new ScanArguments()), "packages.config");
+            }
+            finally
+            {
+                Process.Start("chattr", $"-i {config}").WaitForExit();
+            }
 
             Assert.Equal(DependencyResolverStatus.Ok, result.DependencyResolverStatus);
             Assert.All(result.Dependencies, d => Assert.True(d.IsDirect));
