@@ -57,14 +57,11 @@ namespace Peldera.SourceResolver
                         continue;
                     }
 
-                    // An unindented line ends the current block, but that line itself is dropped
-                    // by the continue, so its own block is lost unless a blank line came before
-                    // it.
+                    // An unindented line ends the current block and starts the next one.
                     if (lockFileLinesInScope.Count > 0 && !line.StartsWith(" "))
                     {
                         ParsePackageString(lockFileLinesInScope, packageVersionData);
                         lockFileLinesInScope.Clear();
-                        continue;
                     }
 
                     lockFileLinesInScope.Add(line);
