@@ -66,17 +66,17 @@ namespace Peldera.SourceResolver
 
 				try
 				{
-					var (subTreesTextRows, success) = _gradleService.ResolveDependencies(rootDirectory, ignoreFailedPackages, isUseGradleWrapper);
-					var subTreeTextRows = subTreesTextRows.ToList();
+					var (textRows, skippedFailedPackages) = _gradleService.ResolveDependencies(rootDirectory, ignoreFailedPackages, isUseGradleWrapper);
+					var subTreeTextRows = textRows.ToList();
 					// The flag is true if the root or any module skipped packages that
 					// failed to resolve.
-					var resolvingSucceeded = success;
+					var hasSkippedFailedPackages = skippedFailedPackages;
 
 					foreach (var module in modules)
 					{
-						(subTreesTextRows, success) = _gradleService.ResolveModuleDependencies(rootDirectory, module, ignoreFailedPackages, isUseGradleWrapper);
-						subTreeTextRows.AddRange(subTreesTextRows);
-						resolvingSucceeded |= success;
+						(textRows, skippedFailedPackages) = _gradleService.ResolveModuleDependencies(rootDirectory, module, ignoreFailedPackages, isUseGradleWrapper);
+						subTreeTextRows.AddRange(textRows);
+						hasSkippedFailedPackages |= skippedFailedPackages;
 					}
 
 					if (!subTreeTextRows.IsNullOrEmpty())
@@ -86,7 +86,7 @@ namespace Peldera.SourceResolver
 					}
 
 					// Skipped packages map to the warnings status, none to plain success.
-					resolutionResult.DependencyResolverStatus = resolvingSucceeded
+					resolutionResult.DependencyResolverStatus = hasSkippedFailedPackages
 						? DependencyResolverStatus.CommandExecutionSucceededWithWarnings
 						: DependencyResolverStatus.CommandExecutionSucceeded;
 				}
