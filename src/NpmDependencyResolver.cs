@@ -125,7 +125,7 @@ namespace Peldera.SourceResolver
 
             // Starts as PrerequisiteFailureNpm so the early return for a missing npm needs no
             // status change of its own.
-            var resolvedDependencies = new DependencyResolutionResult(null)
+            var resolutionResult = new DependencyResolutionResult(null)
             {
                 PackageManagerFile = relativeFilePath,
                 DependencyResolverStatus = DependencyResolverStatus.PrerequisiteFailureNpm
@@ -133,8 +133,8 @@ namespace Peldera.SourceResolver
 
             if (!ShouldResolveFile(absoluteFilePath))
             {
-                resolvedDependencies.DependencyResolverStatus = DependencyResolverStatus.ScanIgnoredFile;
-                return resolvedDependencies;
+                resolutionResult.DependencyResolverStatus = DependencyResolverStatus.ScanIgnoredFile;
+                return resolutionResult;
             }
 
             // This checks the injected npm service even when a fallback service is passed in, so a
@@ -142,7 +142,7 @@ namespace Peldera.SourceResolver
             if (!_npmService.IsInstalled())
             {
                 Logger.Error("Npm package manager is not installed");
-                return resolvedDependencies;
+                return resolutionResult;
             }
 
             try
@@ -153,11 +153,11 @@ namespace Peldera.SourceResolver
                 {
                     if (!_lernaService.IsInstalled())
                     {
-                        resolvedDependencies.DependencyResolverStatus = DependencyResolverStatus.PrerequisiteFailureLerna;
-                        return resolvedDependencies;
+                        resolutionResult.DependencyResolverStatus = DependencyResolverStatus.PrerequisiteFailureLerna;
+                        return resolutionResult;
                     }
 
-                    resolvedDependencies.Dependencies.AddRange(
+                    resolutionResult.Dependencies.AddRange(
                         ResolveFileDependencies(
                             absoluteFilePath,
                             npmResolveOptions.LernaHoist,
@@ -172,23 +172,23 @@ namespace Peldera.SourceResolver
                         service,
                         npmResolveOptions?.ConfigFileFullPath);
 
-                    resolvedDependencies.Dependencies.AddRange(dependencies.EmptyIfNull());
+                    resolutionResult.Dependencies.AddRange(dependencies.EmptyIfNull());
                 }
 
-                resolvedDependencies.DependencyResolverStatus = DependencyResolverStatus.Success;
+                resolutionResult.DependencyResolverStatus = DependencyResolverStatus.Success;
             }
             catch (PackageManagerException e)
             {
                 e.Log(Logger);
-                resolvedDependencies.DependencyResolverStatus = e.Status;
+                resolutionResult.DependencyResolverStatus = e.Status;
             }
             catch (Exception exception)
             {
                 Logger.Error("NpmDependencyResolver failed.", exception);
-                resolvedDependencies.DependencyResolverStatus = DependencyResolverStatus.SourceResolverFailed;
+                resolutionResult.DependencyResolverStatus = DependencyResolverStatus.SourceResolverFailed;
             }
 
-            return resolvedDependencies;
+            return resolutionResult;
         }
 
         /// <summary>
@@ -342,8 +342,8 @@ namespace Peldera.SourceResolver
         {
             // Each source child is checked against the whole destination list: quadratic in child
             // count, but no duplicates are added.
-            var childrenToAdd = srcResolvedDependency.Children.Where(@_ =>
-                !dstResolvedDependency.Children.Any(__ => __.Equals(@_)));
+            var childrenToAdd = srcResolvedDependency.Children.Where(child =>
+                !dstResolvedDependency.Children.Any(existingChild => existingChild.Equals(child)));
             dstResolvedDependency.Children.AddRange(childrenToAdd);
         }
     }

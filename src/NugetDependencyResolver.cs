@@ -43,7 +43,7 @@ namespace Peldera.SourceResolver
                 var absoluteFilePath = Path.Combine(baseDirectory, relativeFilePath);
                 // Starts as PrerequisiteFailureNuget so the early return for a missing NuGet needs
                 // no status change.
-                var resolvedDependencies = new DependencyResolutionResult(null)
+                var resolutionResult = new DependencyResolutionResult(null)
                 {
                     PackageManagerFile = relativeFilePath,
                     DependencyResolverStatus = DependencyResolverStatus.PrerequisiteFailureNuget
@@ -52,7 +52,7 @@ namespace Peldera.SourceResolver
                 if (!_nugetService.IsInstalled())
                 {
                     Logger.Error("Nuget package manager is not installed");
-                    return resolvedDependencies;
+                    return resolutionResult;
                 }
 
                 try
@@ -68,7 +68,7 @@ namespace Peldera.SourceResolver
 
                     // Success is set before the lock file is inspected, so an empty result or one
                     // with no frameworks still counts as success.
-                    resolvedDependencies.DependencyResolverStatus = DependencyResolverStatus.Success;
+                    resolutionResult.DependencyResolverStatus = DependencyResolverStatus.Success;
 
                     if (lockFile.HasValue && lockFile.Value?.TargetFrameWorks != null)
                     {
@@ -94,8 +94,8 @@ namespace Peldera.SourceResolver
                                         });
                         });
 
-                        resolvedDependencies.Dependencies.AddRange(allDependencies.Values.EmptyIfNull());
-                        resolvedDependencies.DependencyResolverStatus = DependencyResolverStatus.Success;
+                        resolutionResult.Dependencies.AddRange(allDependencies.Values.EmptyIfNull());
+                        resolutionResult.DependencyResolverStatus = DependencyResolverStatus.Success;
                     }
                     else if (lockFile.HasValue)
                     {
@@ -105,15 +105,15 @@ namespace Peldera.SourceResolver
                 catch (PackageManagerException pme)
                 {
                     pme.Log(Logger);
-                    resolvedDependencies.DependencyResolverStatus = pme.Status;
+                    resolutionResult.DependencyResolverStatus = pme.Status;
                 }
                 catch (Exception exception)
                 {
                     Logger.Error("NugetDependencyResolver failed.", exception);
-                    resolvedDependencies.DependencyResolverStatus = DependencyResolverStatus.SourceResolverFailed;
+                    resolutionResult.DependencyResolverStatus = DependencyResolverStatus.SourceResolverFailed;
                 }
 
-                return resolvedDependencies;
+                return resolutionResult;
             }
         }
 
@@ -141,7 +141,7 @@ namespace Peldera.SourceResolver
             lockFileDependency.Dependencies.EmptyIfNull().ForEach(e =>
             {
                 var (name, _) = e;
-                var lockFileDependencyChild = projectLockFileDependencies.FirstOrDefault(__ => __.Key.EqualsIgnoreCase(name)).Value;
+                var lockFileDependencyChild = projectLockFileDependencies.FirstOrDefault(entry => entry.Key.EqualsIgnoreCase(name)).Value;
                 if (lockFileDependencyChild == null)
                 {
                     return;
