@@ -116,9 +116,9 @@ namespace Peldera.SourceResolver
                     continue;
                 }
 
-                ResolvingConfiguration currentresolutionConfiguration = resolutionConfiguration.FileResolveConfigurations[currentConfiguration.Key];
+                ResolvingConfiguration currentResolutionConfiguration = resolutionConfiguration.FileResolveConfigurations[currentConfiguration.Key];
 
-                currentresolutionConfiguration.DependencyResolver ??= currentConfiguration.Value.DependencyResolver;
+                currentResolutionConfiguration.DependencyResolver ??= currentConfiguration.Value.DependencyResolver;
             }
 
             foreach (string ignoredFile in defaultConfiguration.IgnoreFiles)

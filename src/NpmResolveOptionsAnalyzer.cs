@@ -46,10 +46,10 @@ namespace Peldera.SourceResolver
             {
                 var packageJson = packageJsons.First();
                 var relativeDirectory = Path.GetDirectoryName(packageJson);
-                var packageJsonFullPath = Path.Combine(baseDirectory, Path.GetDirectoryName(packageJson));
+                var projectDirectoryFullPath = Path.Combine(baseDirectory, Path.GetDirectoryName(packageJson));
                 // Install runs only when the npm package-lock setting for this directory reads
                 // false.
-                var installDependencies = !_npmService.GetPackageLockConfigValue(packageJsonFullPath);
+                var installDependencies = !_npmService.GetPackageLockConfigValue(projectDirectoryFullPath);
                 var potentialLernaConfigPath = Path.Combine(Path.GetDirectoryName(packageJson), LernaJsonFileName);
                 // Lerna is used only when a lerna.json in the same directory is among the scanned
                 // files; the file system is not checked.
@@ -79,17 +79,17 @@ namespace Peldera.SourceResolver
                 // this root, so they are ignored and taken out of the queue.
                 if ((resolveWithLerna && clientScanArguments.ShouldUseHoistFlagWhenUseLerna) || isYarnWorkspacesProject)
                 {
-                    IEnumerable<string> walkAroundPackageJsons =
+                    IEnumerable<string> nestedPackageJsons =
                         packageJsons
                             .Where(e => !e.EqualsIgnoreCase(packageJson))
                             .Where(e => Path.GetDirectoryName(e).IsInDirectory(Path.GetDirectoryName(packageJson)))
                             .ToList();
 
-                    resolveConfiguration.IgnoreFiles.AddRange(walkAroundPackageJsons);
+                    resolveConfiguration.IgnoreFiles.AddRange(nestedPackageJsons);
 
-                    foreach (var walkAroundPackageJson in walkAroundPackageJsons)
+                    foreach (var nestedPackageJson in nestedPackageJsons)
                     {
-                        packageJsons.Remove(walkAroundPackageJson);
+                        packageJsons.Remove(nestedPackageJson);
                     }
                 }
             }
@@ -107,19 +107,19 @@ namespace Peldera.SourceResolver
             string basePackageJsonPath)
         {
             var yarnLockExists =
-                this.FileExitsInSameRelativeDirectoryInList(
+                this.FileExistsInSameRelativeDirectoryInList(
                     relativeFilePaths,
                     relativeDirectory,
                     Constants.Yarn.LockFileName);
 
             var yarnrcExists =
-                this.FileExitsInSameRelativeDirectoryInList(
+                this.FileExistsInSameRelativeDirectoryInList(
                     relativeFilePaths,
                     relativeDirectory,
                     Constants.Yarn.ConfigurationFileName);
 
             var packageLockExists =
-                this.FileExitsInSameRelativeDirectoryInList(
+                this.FileExistsInSameRelativeDirectoryInList(
                     relativeFilePaths,
                     relativeDirectory,
                     Constants.Npm.LockFileName);
@@ -162,7 +162,7 @@ namespace Peldera.SourceResolver
         /// <summary>
         /// Matches only the scanned file list, case-insensitively, in exactly the same directory.
         /// </summary>
-        private bool FileExitsInSameRelativeDirectoryInList(
+        private bool FileExistsInSameRelativeDirectoryInList(
             IReadOnlyCollection<string> relativeFilePaths,
             string relativeDirectory,
             string fileName)

@@ -22,7 +22,7 @@ namespace Peldera.SourceResolver
             string baseDirectory,
             ScanArguments clientScanArguments)
         {
-            var resolveOptions = new DependencyResolutionConfiguration();
+            var resolveConfiguration = new DependencyResolutionConfiguration();
             var configurationFile = this._configurationFileProvider.GetConfigurationFilePath(
                 baseDirectory,
                 Constants.Nuget.ConfigurationFileName);
@@ -34,13 +34,13 @@ namespace Peldera.SourceResolver
             {
                 var nugetFileDirectory = Path.GetDirectoryName(filePath);
                 // A config at the root, with an empty directory, claims every manifest.
-                var manifestsInSameDirectory = GetManifests(relativeFilePaths).Where(e => e.IsInDirectory(nugetFileDirectory));
+                var manifestsInDirectory = GetManifests(relativeFilePaths).Where(e => e.IsInDirectory(nugetFileDirectory));
 
                 var nugetFullPath = Path.Combine(baseDirectory, filePath);
 
-                foreach (var manifestFile in manifestsInSameDirectory)
+                foreach (var manifestFile in manifestsInDirectory)
                 {
-                    resolveOptions.FileResolveConfigurations.TryAdd(manifestFile, new ResolvingConfiguration { ResolveOptions = new NugetResolveOptions(Maybe<string>.Set(nugetFullPath)) });
+                    resolveConfiguration.FileResolveConfigurations.TryAdd(manifestFile, new ResolvingConfiguration { ResolveOptions = new NugetResolveOptions(Maybe<string>.Set(nugetFullPath)) });
                 }
             }
 
@@ -50,14 +50,14 @@ namespace Peldera.SourceResolver
             {
                 foreach (var filePath in GetManifests(relativeFilePaths))
                 {
-                    if (!resolveOptions.FileResolveConfigurations.TryGetValue(filePath, out var _))
+                    if (!resolveConfiguration.FileResolveConfigurations.TryGetValue(filePath, out var _))
                     {
-                        resolveOptions.FileResolveConfigurations.Add(filePath, new ResolvingConfiguration { ResolveOptions = new NugetResolveOptions(Maybe<string>.Set(configurationFile)) });
+                        resolveConfiguration.FileResolveConfigurations.Add(filePath, new ResolvingConfiguration { ResolveOptions = new NugetResolveOptions(Maybe<string>.Set(configurationFile)) });
                     }
                 }
             }
 
-            return resolveOptions;
+            return resolveConfiguration;
         }
 
         /// <summary>
