@@ -55,10 +55,10 @@ namespace Peldera.SourceResolver
         }
 
         private static void MarkDirectPackages(
-            IEnumerable<string> packageJsonDependency,
+            IEnumerable<string> packageKeys,
             Dictionary<string, YarnPackageLockDependency> dependencies)
         {
-            foreach (var packageKey in packageJsonDependency)
+            foreach (var packageKey in packageKeys)
             {
                 // A lock entry header can list several ranges joined by ", ", so each range is
                 // matched separately. Only the first matching entry is marked.
@@ -74,10 +74,10 @@ namespace Peldera.SourceResolver
         }
 
         private static void MarkDevPackages(
-            IEnumerable<string> packageJsonDependency,
+            IEnumerable<string> packageKeys,
             Dictionary<string, YarnPackageLockDependency> dependencies)
         {
-            foreach (var packageKey in packageJsonDependency)
+            foreach (var packageKey in packageKeys)
             {
                 var firstOrNone = dependencies.Keys
                                               .Where(k => k.Split(", ").Contains(packageKey))

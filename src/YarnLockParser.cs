@@ -111,10 +111,10 @@ namespace Peldera.SourceResolver
 
                 if (currentRow.StartsWith("  dependencies:"))
                 {
-                    var pack = packageRows.Skip(i + 1)
+                    var childRows = packageRows.Skip(i + 1)
                         .ToList();
 
-                    packageLockDependency.Dependencies = ParseDependencies(pack);
+                    packageLockDependency.Dependencies = ParseDependencies(childRows);
 
                     if (packageLockDependency.Dependencies != null)
                     {
@@ -131,10 +131,10 @@ namespace Peldera.SourceResolver
                 }
 
                 {
-                    var pack = packageRows.Skip(i + 1)
+                    var childRows = packageRows.Skip(i + 1)
                         .ToList();
 
-                    packageLockDependency.OptionalDependencies = ParseDependencies(pack);
+                    packageLockDependency.OptionalDependencies = ParseDependencies(childRows);
 
                     if (packageLockDependency.OptionalDependencies != null)
                     {
