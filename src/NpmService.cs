@@ -39,7 +39,7 @@ namespace Peldera.SourceResolver
         public PackageLockFile GenerateDependencyTree(string directory, bool ignoreDevDependencies)
         {
             var arguments = new List<string> { "ls", "--all", "--json", "--long" };
-            if (File.Exists(Path.Combine(directory, "package-lock.json")) || File.Exists(Path.Combine(directory, "npm-shrinkwrap.json")))
+            if (File.Exists(Path.Combine(directory, Constants.Npm.LockFileName)) || File.Exists(Path.Combine(directory, "npm-shrinkwrap.json")))
             {
                 arguments.Add("--package-lock-only");
             }
